@@ -243,10 +243,11 @@ namespace Act.Framework.Activities
 		private ActivityList Select(string link, Guid id, IActivitySortCriteria sort, IActivityFilterCriteria[] filters,
 			DateTime? start, DateTime? end)
 		{
-			ActivityFieldDescriptor startTime = new ActivityFieldDescriptor(ActivityField.StartTime);
+			ActivityDateFilterCriteria range = start == null ? null
+				: new ActivityDateFilterCriteria(new ActivityFieldDescriptor(ActivityField.StartTime), start.Value, end.Value);
 			IEnumerable<Activity> activities = framework.Records("activity").Select(e => new Activity(framework, e))
 				.Where(a => link == null || a.Links(link).Contains(id))
-				.Where(a => start == null || new ActivityDateFilterCriteria(startTime, start.Value, end.Value).Matches(a))
+				.Where(a => range == null || range.Matches(a))
 				.Where(a => (filters ?? new IActivityFilterCriteria[0]).All(f => Passes(f, a)));
 			return new ActivityList(SortCriteria.Sort(activities, sort == null ? null : new[] { (SortCriteria)sort }));
 		}
