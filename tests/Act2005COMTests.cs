@@ -279,6 +279,16 @@ namespace ObriNia.Tests
 			Assert.Null(sellers.Attribute("parent"));
 			Assert.Equal("The best", (string)topSellers.Attribute("DESCRIPTION"));
 			Assert.Equal((string)sellers.Attribute("id"), (string)topSellers.Attribute("parent"));
+			// The first group of a database that has none.
+			component.LogOff();
+			XDocument withoutGroups = XDocument.Load(database);
+			withoutGroups.Root.Elements("group").Remove();
+			withoutGroups.Save(database);
+			component.LogOn(database, "tester", "pw");
+			Assert.Equal("Error: Group does not exist.", (string)component.ClearGroupContacts("First"));
+			Assert.Equal("Error: Group does not exist.", (string)component.AddContactsToGroup(A1, "First"));
+			Assert.Equal("Success", (string)component.CreateGroup("First", "", false, ""));
+			Assert.Equal("Success", (string)component.ClearGroupContacts("First"));
 		}
 
 		[Theory, MemberData(nameof(Parts))]

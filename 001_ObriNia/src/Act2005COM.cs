@@ -1434,11 +1434,10 @@ namespace ObriNia
 				// It would seem strange that Act adds a group named "All" to a new database (2005, 2006, maybe
 				// 2007), but the Group.GetGroups() method returns a list with a presumably blank group in it:
 				Act.Framework.Groups.GroupList groupList = ActFwk.Groups.GetGroups( null);
-				// Reads element 0 before the Count check, so an empty group list throws here and
-				// the catch turns it into an error string. The value is only a placeholder until a
-				// matching name is found.
-				Act.Framework.Groups.Group groupFound = groupList[ 0 ];
-				Act.Framework.Groups.Group parentGroupFound = groupList[ 0 ];
+				// The values are only placeholders until a matching name is found, so an empty
+				// group list still lets the first group be created.
+				Act.Framework.Groups.Group groupFound = null;
+				Act.Framework.Groups.Group parentGroupFound = null;
 
 				// Matching uses the group's ToString() and is exact and case-sensitive. With
 				// duplicate names the last match in the list wins.
@@ -1505,9 +1504,9 @@ namespace ObriNia
 			{
 				bool bNameFound = false;
 				Act.Framework.Groups.GroupList groupList = ActFwk.Groups.GetGroups( null);
-				// Same placeholder pattern as in CreateGroup: an empty group list throws here
-				// rather than returning the "does not exist" message.
-				Act.Framework.Groups.Group groupFound = groupList[ 0 ];
+				// Same placeholder pattern as in CreateGroup: an empty group list returns the
+				// "does not exist" message.
+				Act.Framework.Groups.Group groupFound = null;
 
 				if ( groupList.Count != 0 )
 				{
@@ -1546,7 +1545,7 @@ namespace ObriNia
 				bool bNameFound = false;
 				Act.Framework.Contacts.ContactList contactList;
 				Act.Framework.Groups.GroupList groupList = ActFwk.Groups.GetGroups( null);
-				Act.Framework.Groups.Group groupFound = groupList[ 0 ];
+				Act.Framework.Groups.Group groupFound = null;
 
 				if ( groupList.Count != 0 )
 				{

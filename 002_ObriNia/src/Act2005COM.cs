@@ -1527,8 +1527,8 @@ namespace ObriNia
                 GroupList gList = ActFwk.Groups.GetGroups(null);
                 // These starting values are placeholders. They are used only once the matching
                 // flag below has been set.
-                Group group = gList[0];
-                Group parentGroup = gList[0];
+                Group group = null;
+                Group parentGroup = null;
                 if (gList.Count != 0)
                 {
                     for (int i = 0; i < gList.Count; i++)
@@ -1605,7 +1605,7 @@ namespace ObriNia
             {
                 bool bGroupNameCheck = false;
                 GroupList gList = ActFwk.Groups.GetGroups(null);
-                Group group = gList[0];
+                Group group = null;
 
                 if (gList.Count != 0)
                 {
@@ -1649,7 +1649,7 @@ namespace ObriNia
                 bool bGroupNameCheck = false;
                 ContactList cList;
                 GroupList gList = ActFwk.Groups.GetGroups(null);
-                Group group = gList[0];
+                Group group = null;
 
                 if (gList.Count != 0)
                 {
