@@ -128,7 +128,7 @@ namespace ObriNia.Tests
 		[Theory, MemberData(nameof(Parts))]
 		public void GetCompanyActivityData(string part)
 		{
-			Assert.Equal(Element("activity", Tag("activityid", "{" + D1 + "}"), Tag("COMPANYID", "{" + C1 + "}"), Tag("STARTTIME", "2026-3-10T15:5:9"), Tag("REGARDING", "Demo")) +
+			Assert.Equal(Element("activity", Tag("activityid", "{" + D1 + "}"), Tag("COMPANYID", "{" + C1 + "}"), Tag("STARTTIME", "2026-3-10T15:5:9"), Tag("REGARDING", "Demo Q&amp;A")) +
 				Element("activity", Tag("activityid", "{" + D3 + "}"), Tag("COMPANYID", "{" + C2 + "}"), Tag("STARTTIME", "2026-2-10T12:30:0"), Tag("REGARDING", "Mail")),
 				(string)LoggedOn(part).GetCompanyActivityData("ACTIVITYID,COMPANYID,STARTTIME,REGARDING", false));
 		}
@@ -145,10 +145,11 @@ namespace ObriNia.Tests
 		[Theory, MemberData(nameof(Parts))]
 		public void GetAllActivityData(string part)
 		{
-			Assert.Equal(Element("activity", Tag("activityid", "{" + D2 + "}"), Tag("REGARDING", "Call")) +
-				Element("activity", Tag("activityid", "{" + D3 + "}"), Tag("REGARDING", "Mail")) +
-				Element("activity", Tag("activityid", "{" + D1 + "}"), Tag("REGARDING", "Demo")),
-				(string)LoggedOn(part).GetAllActivityData("ACTIVITYID,REGARDING", Start, End));
+			// An empty field gives an empty element.
+			Assert.Equal(Element("activity", Tag("activityid", "{" + D2 + "}"), Tag("REGARDING", ""), Tag("ENDTIME", "")) +
+				Element("activity", Tag("activityid", "{" + D3 + "}"), Tag("REGARDING", "Mail"), Tag("ENDTIME", "")) +
+				Element("activity", Tag("activityid", "{" + D1 + "}"), Tag("REGARDING", "Demo Q&amp;A"), Tag("ENDTIME", "2026-3-10T16:0:0")),
+				(string)LoggedOn(part).GetAllActivityData("ACTIVITYID,REGARDING,ENDTIME", Start, End));
 		}
 
 		[Theory, MemberData(nameof(Parts))]
@@ -251,7 +252,7 @@ namespace ObriNia.Tests
 		public void GetActivityFieldValues(string part)
 		{
 			// 001 keeps the activities whose SORTBY contains "0"; 002 those whose HISTORYTYPE is not "0".
-			string[] values = part == "001_ObriNia" ? new[] { "Call", "Demo" } : new[] { "Mail", "Demo" };
+			string[] values = part == "001_ObriNia" ? new[] { "", "Demo Q&amp;A" } : new[] { "Mail", "Demo Q&amp;A" };
 			Assert.Equal("<VFPData>\r\n" + string.Concat(values.Select(v => Element("activityvalue", Tag("REGARDING", v)))) + "</VFPData>",
 				(string)LoggedOn(part).GetActivityFieldValues("REGARDING"));
 		}

@@ -461,21 +461,21 @@ namespace ObriNia
 										sb.Append( "}</COMPANYID>\r\n" );
 										break;
 									default:
-										// Date fields are cast straight to DateTime. A null value
-										// in a date field throws and aborts the whole export.
+										// Date fields go through FixDateTime. A null value in a
+										// date field is written as an empty element.
 										if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												FixDateTime((System.DateTime) gi[ k ].GetValue( actList[ j ])) +
+												( gi[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										else
 										{
-											// ToString() on a null value throws. Values are
-											// written without XML escaping, so '<' or '&' in data
-											// gives malformed XML.
+											// A null value is written as an empty element. Values
+											// are XML-escaped, so '<' or '&' in data stays
+											// well-formed.
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												gi[ k ].GetValue( actList[ j ]).ToString() +
+												System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ j ]) ) ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										break;
@@ -562,13 +562,13 @@ namespace ObriNia
 										if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												FixDateTime((System.DateTime) gi[ k ].GetValue( actList[ j ])) +
+												( gi[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										else
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												gi[ k ].GetValue( actList[ j ]).ToString() +
+												System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ j ]) ) ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										break;
@@ -587,7 +587,7 @@ namespace ObriNia
 		}
 
 		/// <summary>
-		/// This method has no try/catch, so unlike most others an unknown field or a null value
+		/// This method has no try/catch, so unlike most others an unknown field
 		/// raises an exception to the COM caller.
 		/// </summary>
 		public string GetAllActivityData( string sFieldList, DateTime dStart, DateTime dEnd )
@@ -638,13 +638,13 @@ namespace ObriNia
 					else if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 					{
 						sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-							FixDateTime((System.DateTime) gi[ k ].GetValue( actList[ i ])) +
+							( gi[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 							_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 					}
 					else
 					{
 						sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-							gi[ k ].GetValue( actList[ i ]).ToString () +
+							System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ i ]) ) ) +
 							_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 					}
 				}
@@ -711,13 +711,13 @@ namespace ObriNia
 						else if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 						{
 							sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-								FixDateTime((System.DateTime) gi[ k ].GetValue( actList[ i ])) +
+								( gi[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 								_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 						}
 						else
 						{
 							sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-								gi[ k ].GetValue( actList[ i ]).ToString () +
+								System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ i ]) ) ) +
 								_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 						}
 					}
@@ -1367,13 +1367,13 @@ namespace ObriNia
 					if ( gi[ 0 ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 					{
 						sb.Append( "\t\t" + _xmlLT + sField + _xmlGT +
-							FixDateTime((System.DateTime) gi[ 0 ].GetValue( actList[ i ])) +
+							( gi[ 0 ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 							_xmlLTClose + sField + _xmlGT + "\r\n" );
 					}
 					else
 					{
 						sb.Append( "\t\t" + _xmlLT + sField + _xmlGT +
-							gi[ 0 ].GetValue( actList[ i ]).ToString() +
+							System.Security.SecurityElement.Escape( Convert.ToString( gi[ 0 ].GetValue( actList[ i ]) ) ) +
 							_xmlLTClose + sField + _xmlGT + "\r\n" );
 					}
 					sb.Append( _tab + _xmlTagActivityValueClose + _crlf );

@@ -542,13 +542,12 @@ namespace ObriNia
                                     default:
                                         // DateTime fields go through FixDateTime so the reporting
                                         // side gets year-month-dayThh:mm:ss. Other values use
-                                        // ToString, which is culture dependent. A null value makes
-                                        // ToString throw, and the whole call then returns error
-                                        // text.
+                                        // ToString, which is culture dependent, and are XML-escaped.
+                                        // A null value is written as an empty element.
                                         if (DBFDs[k].ACTFieldType == FieldDataType.DateTime)
-                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + FixDateTime((DateTime)DBFDs[k].GetValue(actList[j])) + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
+                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + (DBFDs[k].GetValue(actList[j]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
                                         else
-                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + DBFDs[k].GetValue(actList[j]).ToString() + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
+                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[k].GetValue(actList[j]))) + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
                                         break;
                                 }
                             }
@@ -631,9 +630,9 @@ namespace ObriNia
                                         break;
                                     default:
                                         if (DBFDs[k].ACTFieldType == FieldDataType.DateTime)
-                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + FixDateTime((DateTime)DBFDs[k].GetValue(actList[j])) + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
+                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + (DBFDs[k].GetValue(actList[j]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
                                         else
-                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + DBFDs[k].GetValue(actList[j]).ToString() + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
+                                            sb.Append(_tab + _tab + _xmlLT + sFields[k] + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[k].GetValue(actList[j]))) + _xmlLTClose + sFields[k] + _xmlGT + _crlf);
                                         break;
                                 }
                             }
@@ -707,9 +706,9 @@ namespace ObriNia
                         else
                         {
                             if (DBFDs[j].ACTFieldType == FieldDataType.DateTime)
-                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + FixDateTime((DateTime)DBFDs[j].GetValue(actList[i])) + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
+                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + (DBFDs[j].GetValue(actList[i]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
                             else
-                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + DBFDs[j].GetValue(actList[i]).ToString() + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
+                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[j].GetValue(actList[i]))) + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
                         }
                     }
                     sb.Append(_tab + _xmlTagActivityClose + _crlf);
@@ -783,9 +782,9 @@ namespace ObriNia
                         else
                         {
                             if (DBFDs[j].ACTFieldType == FieldDataType.DateTime)
-                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + FixDateTime((DateTime)DBFDs[j].GetValue(aList[i])) + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
+                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + (DBFDs[j].GetValue(aList[i]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
                             else
-                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + DBFDs[j].GetValue(aList[i]).ToString() + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
+                                sb.Append(_tab + _tab + _xmlLT + sFields[j] + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[j].GetValue(aList[i]))) + _xmlLTClose + sFields[j] + _xmlGT + _crlf);
                         }
                     }
                     sb.Append(_tab + _xmlTagActivityClose + _crlf);
@@ -1463,9 +1462,9 @@ namespace ObriNia
                 {
                     sb.Append(_tab + _xmlTagActivityValue + _crlf);
                     if (DBFDs[0].ACTFieldType == FieldDataType.DateTime)
-                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + FixDateTime((DateTime)DBFDs[0].GetValue(activityList[i])) + _xmlLTClose + sField + _xmlGT + _crlf);
+                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + (DBFDs[0].GetValue(activityList[i]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sField + _xmlGT + _crlf);
                     else
-                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + DBFDs[0].GetValue(activityList[i]).ToString() + _xmlLTClose + sField + _xmlGT + _crlf);
+                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[0].GetValue(activityList[i]))) + _xmlLTClose + sField + _xmlGT + _crlf);
                     sb.Append(_tab + _xmlTagActivityValueClose + _crlf);
                 }
                 sb.Append(_xmlTagVFPDataClose);
