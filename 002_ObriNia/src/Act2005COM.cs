@@ -1056,7 +1056,7 @@ namespace ObriNia
 				return -1;
 			}
 
-			int i = 0;
+			int iCount = 0;
             ContactList contList;
             contList = ActFwk.Contacts.GetContacts(null);
 			ActivityList actList;
@@ -1064,9 +1064,9 @@ namespace ObriNia
 			{
                 actList = ActFwk.Activities.GetActivitiesForContact(contList[j], FirstInstanceRestriction.All);
 
-				i += actList.Count;
+				iCount += actList.Count;
 			}
-			return i;
+			return iCount;
 		}
 
 		/// <summary>
@@ -1156,15 +1156,15 @@ namespace ObriNia
                 ContactList contList;
                 CompanyList compList;
 
-                Guid[] cCompanyList = new Guid[1];
-                cCompanyList[0] = new Guid(sCompanyID);
+                Guid[] companyIDs = new Guid[1];
+                companyIDs[0] = new Guid(sCompanyID);
 
                 // The sort by company name has no effect on the result, since only one ID is
                 // requested. It is passed because GetCompaniesByID takes sort criteria.
                 CompanyFieldDescriptor CompName = (CompanyFieldDescriptor)ActFwk.Companies.GetCompanyFieldDescriptor(_tableFieldNameCompanyName, true);
                 Act.Shared.Collections.SortCriteria[] scsCompName = { new Act.Shared.Collections.SortCriteria(CompName, ListSortDirection.Ascending) };
 
-                compList = ActFwk.Companies.GetCompaniesByID(scsCompName, cCompanyList);
+                compList = ActFwk.Companies.GetCompaniesByID(scsCompName, companyIDs);
 
                 ContactFieldDescriptor firstName = (ContactFieldDescriptor)ActFwk.Contacts.GetContactFieldDescriptor(_tableFieldNameContactFirstName, true);
                 Act.Shared.Collections.SortCriteria[] scsCFirstName = { new Act.Shared.Collections.SortCriteria(firstName, ListSortDirection.Ascending) };
@@ -1201,13 +1201,13 @@ namespace ObriNia
                 ContactList contList;
                 CompanyList compList;
 
-                Guid[] cCompanyList = new Guid[1];
-                cCompanyList[0] = new Guid(sCompanyID);
+                Guid[] companyIDs = new Guid[1];
+                companyIDs[0] = new Guid(sCompanyID);
 
                 CompanyFieldDescriptor CompName = (CompanyFieldDescriptor)ActFwk.Companies.GetCompanyFieldDescriptor(_tableFieldNameCompanyName, true);
                 Act.Shared.Collections.SortCriteria[] scsCompName = { new Act.Shared.Collections.SortCriteria(CompName, ListSortDirection.Ascending) };
 
-                compList = ActFwk.Companies.GetCompaniesByID(scsCompName, cCompanyList);
+                compList = ActFwk.Companies.GetCompaniesByID(scsCompName, companyIDs);
 
                 ContactFieldDescriptor firstName = (ContactFieldDescriptor)ActFwk.Contacts.GetContactFieldDescriptor(_tableFieldNameContactFirstName, true);
                 Act.Shared.Collections.SortCriteria[] scsCFirstName = { new Act.Shared.Collections.SortCriteria(firstName, ListSortDirection.Ascending) };
@@ -1320,14 +1320,13 @@ namespace ObriNia
                 ContactList contList;
                 GroupList gList;
 
-                Guid[] gGroupListID = new Guid[1];
-                gGroupListID[0] = new Guid(sGroupID);
+                Guid[] groupIDs = new Guid[1];
+                groupIDs[0] = new Guid(sGroupID);
 
-                // The variable name says company, but it holds the group-name descriptor, which is
-                // used only to sort the single-ID lookup.
-                GroupFieldDescriptor CompName = (GroupFieldDescriptor)ActFwk.Groups.GetGroupFieldDescriptor(_tableFieldNameGroupName, true);
-                Act.Shared.Collections.SortCriteria[] scsGroupName = { new Act.Shared.Collections.SortCriteria(CompName, ListSortDirection.Ascending) };
-                gList = ActFwk.Groups.GetGroupsByID(scsGroupName, gGroupListID);
+                // The group-name descriptor is used only to sort the single-ID lookup.
+                GroupFieldDescriptor groupName = (GroupFieldDescriptor)ActFwk.Groups.GetGroupFieldDescriptor(_tableFieldNameGroupName, true);
+                Act.Shared.Collections.SortCriteria[] scsGroupName = { new Act.Shared.Collections.SortCriteria(groupName, ListSortDirection.Ascending) };
+                gList = ActFwk.Groups.GetGroupsByID(scsGroupName, groupIDs);
 
                 ContactFieldDescriptor firstName = (ContactFieldDescriptor)ActFwk.Contacts.GetContactFieldDescriptor(_tableFieldNameContactFirstName, true);
                 Act.Shared.Collections.SortCriteria[] scsCFirstName = { new Act.Shared.Collections.SortCriteria(firstName, ListSortDirection.Ascending) };
@@ -1364,12 +1363,12 @@ namespace ObriNia
                 ContactList contList;
                 GroupList gList;
 
-                Guid[] gGroupListID = new Guid[1];
-                gGroupListID[0] = new Guid(sGroupID);
+                Guid[] groupIDs = new Guid[1];
+                groupIDs[0] = new Guid(sGroupID);
 
-                GroupFieldDescriptor CompName = (GroupFieldDescriptor)ActFwk.Groups.GetGroupFieldDescriptor(_tableFieldNameGroupName, true);
-                Act.Shared.Collections.SortCriteria[] scsGroupName = { new Act.Shared.Collections.SortCriteria(CompName, ListSortDirection.Ascending) };
-                gList = ActFwk.Groups.GetGroupsByID(scsGroupName, gGroupListID);
+                GroupFieldDescriptor groupName = (GroupFieldDescriptor)ActFwk.Groups.GetGroupFieldDescriptor(_tableFieldNameGroupName, true);
+                Act.Shared.Collections.SortCriteria[] scsGroupName = { new Act.Shared.Collections.SortCriteria(groupName, ListSortDirection.Ascending) };
+                gList = ActFwk.Groups.GetGroupsByID(scsGroupName, groupIDs);
 
                 ContactFieldDescriptor firstName = (ContactFieldDescriptor)ActFwk.Contacts.GetContactFieldDescriptor(_tableFieldNameContactFirstName, true);
                 Act.Shared.Collections.SortCriteria[] scsCFirstName = { new Act.Shared.Collections.SortCriteria(firstName, ListSortDirection.Ascending) };
@@ -1675,14 +1674,14 @@ namespace ObriNia
                     // because a trailing comma adds an empty entry, and that entry then fails to
                     // parse as a GUID.
                     returnSb.Append(_crlf + _contactIDCountAfterSplitPrefix + sContactIDs.GetLength(0).ToString());
-                    Guid[] gitems = new Guid[sContactIDs.GetLength(0)];
+                    Guid[] contactGuids = new Guid[sContactIDs.GetLength(0)];
                     for (int i = 0; i < sContactIDs.GetLength(0); i++)
                     {
-                        gitems[i] = new Guid(sContactIDs[i]);
+                        contactGuids[i] = new Guid(sContactIDs[i]);
                     }
                     // IDs that match no contact are simply missing from cList. No error is raised
                     // for them.
-                    cList = ActFwk.Contacts.GetContactsByID(scsCFirstName, gitems);
+                    cList = ActFwk.Contacts.GetContactsByID(scsCFirstName, contactGuids);
 
                     // The contacts are appended, not substituted, so existing members stay.
                     // Nothing is saved until Update.
@@ -1838,7 +1837,7 @@ namespace ObriNia
 			{    
                 // The same path is passed as both the source file and the display name, so the
                 // attachment is labelled with its full path.
-                Attachment Link1 = ActFwk.SupplementalFileManager.CreateAttachment(AttachmentMate.Recommended, 
+                Attachment fileAttachment = ActFwk.SupplementalFileManager.CreateAttachment(AttachmentMate.Recommended, 
                                                                     sDocumentFile, sDocumentFile, false);
 
                 // The history type is built from the value -1 cast to SystemHistoryType. This
@@ -1847,7 +1846,7 @@ namespace ObriNia
                 // The start and end times each read DateTime.Now separately, so they can differ
                 // slightly. The file path also serves as both the regarding text and the details.
                 History hCreated = ActFwk.Histories.CreateHistory(cList, gList, compList, Guid.Empty, docLinkType, false, DateTime.Now,
-                                                                        DateTime.Now, sDocumentFile, sDocumentFile, Link1);
+                                                                        DateTime.Now, sDocumentFile, sDocumentFile, fileAttachment);
                 // The history is saved only here. If creating the attachment fails, no history is
                 // written.
                 hCreated.Update();
