@@ -324,7 +324,7 @@ namespace ObriNia
                 };
 
                 // if there are custom subentities, add them to the collection of subentities
-                CustomEntityDescriptor[] customSubEntityDescriptors = (CustomEntityDescriptor[])ActFwk.CustomEntities.GetCustomSubEntities();
+                CustomEntityDescriptor[] customSubEntityDescriptors = ActFwk.CustomEntities.GetCustomSubEntities();
                 // Custom sub-entity fields are appended after the four built-in record types. The
                 // offset of 4 in the copy below depends on the initializer above holding exactly
                 // four collections.
@@ -515,7 +515,7 @@ namespace ObriNia
                 DateTime dEnd = new DateTime(2050, 1, 1, 0, 0, 0, 0);
                 for (int i = 0; i < cList.Count; i++)
                 {
-                        actList = ActFwk.Activities.GetActivitiesForCompany((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria, cList[i], dStart,
+                        actList = ActFwk.Activities.GetActivitiesForCompany(activitySortCriteria, activityFilterCriteria, cList[i], dStart,
                                                                             dEnd, FirstInstanceRestriction.All, false);
                     if (actList.Count > 0)
                     {
@@ -607,7 +607,7 @@ namespace ObriNia
                 DateTime dEnd = new DateTime(2050, 1, 1, 0, 0, 0, 0);
                 for (int i = 0; i < gList.Count; i++)
                 {
-                        actList = ActFwk.Activities.GetActivitiesForGroups((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria, gList[i],
+                        actList = ActFwk.Activities.GetActivitiesForGroups(activitySortCriteria, activityFilterCriteria, gList[i],
                                                                             dStart, dEnd, FirstInstanceRestriction.All, false);
                     if (actList.Count > 0)
                     {
@@ -915,12 +915,12 @@ namespace ObriNia
                     // true. Otherwise all dates are included and both values are ignored.
                     if (bIncludeDateRange)
                     {
-                        actList = ActFwk.Activities.GetActivitiesForContact((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria, contList[i],
-                                                                                dStart, dEnd, FirstInstanceRestriction.All); ;
+                        actList = ActFwk.Activities.GetActivitiesForContact(activitySortCriteria, activityFilterCriteria, contList[i],
+                                                                                dStart, dEnd, FirstInstanceRestriction.All);
                     }
                     else
                     {
-                        actList = ActFwk.Activities.GetActivitiesForContact((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria,
+                        actList = ActFwk.Activities.GetActivitiesForContact(activitySortCriteria, activityFilterCriteria,
                                                                                                         contList[i], FirstInstanceRestriction.All);
                     }
                     if (actList.Count > 0)
@@ -977,7 +977,7 @@ namespace ObriNia
                     IActivityFilterCriteria[] activityFilterCriteria = (IActivityFilterCriteria[])alFilterCriteria.ToArray(typeof(IActivityFilterCriteria));
 
 
-                    actList = ActFwk.Activities.GetActivitiesForContact((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria,
+                    actList = ActFwk.Activities.GetActivitiesForContact(activitySortCriteria, activityFilterCriteria,
                                                                                                         contList[i], FirstInstanceRestriction.All);
                     if (actList.Count > 0)
                     {
@@ -1029,7 +1029,7 @@ namespace ObriNia
 			    {
 			        // The full activity list is fetched only to test Count, so this costs one
 			        // query per contact.
-			        if (ActFwk.Activities.GetActivitiesForContact((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria, contactList[i],
+			        if (ActFwk.Activities.GetActivitiesForContact(activitySortCriteria, activityFilterCriteria, contactList[i],
 			                                            FirstInstanceRestriction.All).Count > 0)
 
 			        {
@@ -1449,7 +1449,7 @@ namespace ObriNia
 
                 IActivityFilterCriteria[] activityFilterCriteria = (IActivityFilterCriteria[])alFilterCriteria.ToArray(typeof(IActivityFilterCriteria));
 
-                ActivityList activityList = ActFwk.Activities.GetTaskListItems((IActivitySortCriteria)activitySortCriteria, activityFilterCriteria, DateTime.MinValue, DateTime.MaxValue,
+                ActivityList activityList = ActFwk.Activities.GetTaskListItems(activitySortCriteria, activityFilterCriteria, DateTime.MinValue, DateTime.MaxValue,
                                                                                                                                         FirstInstanceRestriction.FirstInSeries, false);
 
                 DBFieldDescriptor[] DBFDs = new DBFieldDescriptor[1];
