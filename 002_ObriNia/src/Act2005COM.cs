@@ -325,9 +325,7 @@ namespace ObriNia
 
                 // if there are custom subentities, add them to the collection of subentities
                 CustomEntityDescriptor[] customSubEntityDescriptors = ActFwk.CustomEntities.GetCustomSubEntities();
-                // Custom sub-entity fields are appended after the four built-in record types. The
-                // offset of 4 in the copy below depends on the initializer above holding exactly
-                // four collections.
+                // Custom sub-entity fields are appended after the built-in record types.
                 if (customSubEntityDescriptors.Length > 0)
                 {
                     FieldDescriptorCollection[] allEntities = fdCollections;
@@ -338,9 +336,7 @@ namespace ObriNia
                     }
                     for (int i = 0; i < customSubEntityDescriptors.Length; i++)
                     {
-                        // This index offset must change if a record type is added to or removed
-                        // from the initializer.
-                        fdCollections[i + 4] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
+                        fdCollections[i + allEntities.Length] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
                     }
                 }
 
@@ -409,15 +405,14 @@ namespace ObriNia
                 if (customSubEntityDescriptors.Length != 0)
                 {
                     FieldDescriptorCollection[] allEntities = new FieldDescriptorCollection[fdCollections.Length + customSubEntityDescriptors.Length];
-                    // The fixed bound of 4 matches the four built-in collections, and custom
-                    // entities start at index 4. Both must change together with the initializer.
-                    for (int i = 0; i < 4; ++i)
+                    // Custom entities follow the built-in collections.
+                    for (int i = 0; i < fdCollections.Length; ++i)
                     {
                         allEntities[i] = fdCollections[i];
                     }
                     for (int i = 0; i < customSubEntityDescriptors.Length; i++)
                     {
-                        allEntities[i + 4] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
+                        allEntities[i + fdCollections.Length] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
                     }
 
                     fdCollections = allEntities;
