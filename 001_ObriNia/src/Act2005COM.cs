@@ -1351,29 +1351,24 @@ namespace ObriNia
 				ActivityList actList = ActFwk.Activities.GetTaskListItems( sort, ifilters, DateTime.MinValue, DateTime.MaxValue, 
 					FirstInstanceRestriction.FirstInstance, false );
 			
-				// Get the array of fields:
-				Act.Framework.ComponentModel.DBFieldDescriptor[] gi;
-
-                // Set-up the array of property descriptors parallel to the array of field names:
-                gi = new Act.Framework.ComponentModel.DBFieldDescriptor[1];
                 // sField is used both to look up the field and as the XML tag name, so it has to
                 // be a valid XML element name.
-                gi[ 0 ] = ActFwk.Activities.GetFieldDescriptor( sField );
+				Act.Framework.ComponentModel.DBFieldDescriptor fieldDescriptor = ActFwk.Activities.GetFieldDescriptor( sField );
 
 				sb.Append( _xmlTagVFPData + _crlf );
 				for ( int i = 0; i < actList.Count ; i++)
 				{
 					sb.Append( _tab + _xmlTagActivityValue + _crlf );
-					if ( gi[ 0 ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
+					if ( fieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 					{
 						sb.Append( "\t\t" + _xmlLT + sField + _xmlGT +
-							( gi[ 0 ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
+							( fieldDescriptor.GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 							_xmlLTClose + sField + _xmlGT + "\r\n" );
 					}
 					else
 					{
 						sb.Append( "\t\t" + _xmlLT + sField + _xmlGT +
-							System.Security.SecurityElement.Escape( Convert.ToString( gi[ 0 ].GetValue( actList[ i ]) ) ) +
+							System.Security.SecurityElement.Escape( Convert.ToString( fieldDescriptor.GetValue( actList[ i ]) ) ) +
 							_xmlLTClose + sField + _xmlGT + "\r\n" );
 					}
 					sb.Append( _tab + _xmlTagActivityValueClose + _crlf );

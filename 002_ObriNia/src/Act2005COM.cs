@@ -1447,18 +1447,17 @@ namespace ObriNia
                 ActivityList activityList = ActFwk.Activities.GetTaskListItems(activitySortCriteria, activityFilterCriteria, DateTime.MinValue, DateTime.MaxValue,
                                                                                                                                         FirstInstanceRestriction.FirstInSeries, false);
 
-                DBFieldDescriptor[] DBFDs = new DBFieldDescriptor[1];
-                DBFDs[0] = ActFwk.Activities.GetFieldDescriptor(sField);
+                DBFieldDescriptor fieldDescriptor = ActFwk.Activities.GetFieldDescriptor(sField);
                 // This output has a VFPData root but no XML header line, unlike the field-info
                 // methods.
                 sb.Append(_xmlTagVFPData + _crlf);
                 for (int i = 0; i < activityList.Count; i++)
                 {
                     sb.Append(_tab + _xmlTagActivityValue + _crlf);
-                    if (DBFDs[0].ACTFieldType == FieldDataType.DateTime)
-                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + (DBFDs[0].GetValue(activityList[i]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sField + _xmlGT + _crlf);
+                    if (fieldDescriptor.ACTFieldType == FieldDataType.DateTime)
+                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + (fieldDescriptor.GetValue(activityList[i]) is DateTime dValue ? FixDateTime(dValue) : "") + _xmlLTClose + sField + _xmlGT + _crlf);
                     else
-                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(DBFDs[0].GetValue(activityList[i]))) + _xmlLTClose + sField + _xmlGT + _crlf);
+                        sb.Append(_tab + _tab + _xmlLT + sField + _xmlGT + System.Security.SecurityElement.Escape(Convert.ToString(fieldDescriptor.GetValue(activityList[i]))) + _xmlLTClose + sField + _xmlGT + _crlf);
                     sb.Append(_tab + _xmlTagActivityValueClose + _crlf);
                 }
                 sb.Append(_xmlTagVFPDataClose);
