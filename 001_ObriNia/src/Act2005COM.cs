@@ -396,16 +396,16 @@ namespace ObriNia
 			{
 				Act.Framework.Companies.CompanyList cList = ActFwk.Companies.GetCompanies( null );
 				StringBuilder sb = new StringBuilder( 100000 );
-				Act.Framework.ComponentModel.DBFieldDescriptor[] gi;
+				Act.Framework.ComponentModel.DBFieldDescriptor[] fieldDescriptors;
 
 				// Get the array of fields:
 				string[] FieldArray = sFieldList.Split( ',' );
 
                 // Set-up the array of property descriptors parallel to the array of field names:
-                gi = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
-                // gi runs parallel to FieldArray. Entries for the ID pseudo-fields stay null and
-                // must never be read. The switch below handles those IDs first, which guarantees
-                // that.
+                fieldDescriptors = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
+                // fieldDescriptors runs parallel to FieldArray. Entries for the ID pseudo-fields
+                // stay null and must never be read. The switch below handles those IDs first,
+                // which guarantees that.
                 for ( int i = 0; i < FieldArray.GetLength( 0 ); i++ )
                 {
                         if ( FieldArray[ i ].ToUpper() != _fieldNameCompanyID &&
@@ -414,7 +414,7 @@ namespace ObriNia
                             // Field names are passed as received, including any spaces, so "A, B"
                             // looks up " B". An unknown name throws and the whole export becomes
                             // an error string.
-                            gi[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
+                            fieldDescriptors[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
                         }
                 }
 
@@ -463,10 +463,10 @@ namespace ObriNia
 									default:
 										// Date fields go through FixDateTime. A null value in a
 										// date field is written as an empty element.
-										if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
+										if ( fieldDescriptors[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												( gi[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
+												( fieldDescriptors[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										else
@@ -475,7 +475,7 @@ namespace ObriNia
 											// are XML-escaped, so '<' or '&' in data stays
 											// well-formed.
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ j ]) ) ) +
+												System.Security.SecurityElement.Escape( Convert.ToString( fieldDescriptors[ k ].GetValue( actList[ j ]) ) ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										break;
@@ -508,19 +508,19 @@ namespace ObriNia
 			{
 				Act.Framework.Groups.GroupList gList = ActFwk.Groups.GetGroups( null );
 				StringBuilder sb = new StringBuilder( 100000 );
-				Act.Framework.ComponentModel.DBFieldDescriptor[] gi;
+				Act.Framework.ComponentModel.DBFieldDescriptor[] fieldDescriptors;
 
 				// Get the array of fields:
 				string[] FieldArray = sFieldList.Split( ',' );
                 
                 // Set-up the array of property descriptors parallel to the array of field names:
-                gi = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
+                fieldDescriptors = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
                 for ( int i = 0; i < FieldArray.GetLength( 0 ); i++ )
                 {
                         if ( FieldArray[ i ].ToUpper() != _fieldNameGroupID &&
                                 FieldArray[ i ].ToUpper() != _fieldNameActivityID )
                         {
-                            gi[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
+                            fieldDescriptors[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
                         }
                 }
 
@@ -559,16 +559,16 @@ namespace ObriNia
 										sb.Append( "}</GROUPID>\r\n" );
 										break;
 									default:
-										if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
+										if ( fieldDescriptors[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												( gi[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
+												( fieldDescriptors[ k ].GetValue( actList[ j ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										else
 										{
 											sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-												System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ j ]) ) ) +
+												System.Security.SecurityElement.Escape( Convert.ToString( fieldDescriptors[ k ].GetValue( actList[ j ]) ) ) +
 												_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 										}
 										break;
@@ -612,15 +612,15 @@ namespace ObriNia
 			
 			// Get the array of fields:
 			string[] FieldArray = sFieldList.Split( ',' );
-			Act.Framework.ComponentModel.DBFieldDescriptor[] gi;
+			Act.Framework.ComponentModel.DBFieldDescriptor[] fieldDescriptors;
 
             // Set-up the array of property descriptors parallel to the array of field names:
-            gi = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
+            fieldDescriptors = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
             for ( int i = 0; i < FieldArray.GetLength( 0 ); i++ )
             {
                         if ( FieldArray[ i ].ToUpper() != _fieldNameActivityID )
                         {
-                            gi[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
+                            fieldDescriptors[ i ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ i ] );
                         }
             }
 
@@ -635,16 +635,16 @@ namespace ObriNia
 						sb.Append( actList[ i ].ActivityId.ToString().ToUpper() );
 						sb.Append( "}</activityid>\r\n" );
 					}
-					else if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
+					else if ( fieldDescriptors[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 					{
 						sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-							( gi[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
+							( fieldDescriptors[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 							_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 					}
 					else
 					{
 						sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-							System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ i ]) ) ) +
+							System.Security.SecurityElement.Escape( Convert.ToString( fieldDescriptors[ k ].GetValue( actList[ i ]) ) ) +
 							_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 					}
 				}
@@ -685,15 +685,15 @@ namespace ObriNia
 			
 				// Get the array of fields:
 				string[] FieldArray = sFieldList.Split( ',' );
-				Act.Framework.ComponentModel.DBFieldDescriptor[] gi;
+				Act.Framework.ComponentModel.DBFieldDescriptor[] fieldDescriptors;
 
                 // Set-up the array of property descriptors parallel to the array of field names:
-                gi = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
+                fieldDescriptors = new Act.Framework.ComponentModel.DBFieldDescriptor[FieldArray.GetLength( 0 )];
                 for ( int j = 0; j < FieldArray.GetLength( 0 ); j++ )
                 {
                         if ( FieldArray[ j ].ToUpper() != _fieldNameActivityID )
                         {
-                            gi[ j ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ j ] );
+                            fieldDescriptors[ j ] = ActFwk.Activities.GetFieldDescriptor( FieldArray[ j ] );
                         }
                 }
 
@@ -708,16 +708,16 @@ namespace ObriNia
 							sb.Append( actList[ i ].ActivityId.ToString().ToUpper() );
 							sb.Append( "}</activityid>\r\n" );
 						}
-						else if ( gi[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
+						else if ( fieldDescriptors[ k ].ACTFieldType == Act.Framework.Database.FieldDataType.DateTime )
 						{
 							sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-								( gi[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
+								( fieldDescriptors[ k ].GetValue( actList[ i ]) is System.DateTime dValue ? FixDateTime( dValue ) : "" ) +
 								_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 						}
 						else
 						{
 							sb.Append( "\t\t" + _xmlLT + FieldArray[ k ] + _xmlGT +
-								System.Security.SecurityElement.Escape( Convert.ToString( gi[ k ].GetValue( actList[ i ]) ) ) +
+								System.Security.SecurityElement.Escape( Convert.ToString( fieldDescriptors[ k ].GetValue( actList[ i ]) ) ) +
 								_xmlLTClose + FieldArray[ k ] + _xmlGT + "\r\n" );
 						}
 					}
