@@ -1863,13 +1863,8 @@ namespace ObriNia
 		/// </summary>
 		private string FixDateTime (DateTime dT)
 		{
-			string cReturnVal;
-
-			cReturnVal = dT.Year.ToString() + "-" +dT.Month.ToString()+ "-" + dT.Day.ToString() + "T" +
+			return dT.Year.ToString() + "-" +dT.Month.ToString()+ "-" + dT.Day.ToString() + "T" +
 							dT.Hour.ToString() + ":" + dT.Minute.ToString() + ":" + dT.Second.ToString();
-
-			return cReturnVal;
-
 		}
 		/// <summary>
 		/// Converts a string of the form "dd?mm?yyyy hh:mm:ss AM|PM" into year-month-dayThh:mm:ss.
