@@ -1605,9 +1605,8 @@ namespace ObriNia
 				switch ( sItem.ToUpper() )
 				{
 					case _databaseInfoItemActualSize:
-						// Reports the size with " MB" appended. This is written as a literal, not
-						// taken from _MBSuffix.
-						return ActFwk.ActDatabase.DatabaseActualSize.ToString() + " MB";
+						// Reports the size with " MB" appended.
+						return ActFwk.ActDatabase.DatabaseActualSize.ToString() + _space + _MBSuffix;
 					case _databaseInfoItemPath:
 						return ActFwk.ActDatabase.DatabasePath;
 					case _databaseInfoItemEngine:
