@@ -328,15 +328,15 @@ namespace ObriNia
                 // Custom sub-entity fields are appended after the built-in record types.
                 if (customSubEntityDescriptors.Length > 0)
                 {
-                    FieldDescriptorCollection[] allEntities = fdCollections;
-                    fdCollections = new FieldDescriptorCollection[allEntities.Length + customSubEntityDescriptors.Length];
-                    for (int i = 0; i < allEntities.Length; i++)
+                    FieldDescriptorCollection[] builtInCollections = fdCollections;
+                    fdCollections = new FieldDescriptorCollection[builtInCollections.Length + customSubEntityDescriptors.Length];
+                    for (int i = 0; i < builtInCollections.Length; i++)
                     {
-                        fdCollections[i] = allEntities[i];
+                        fdCollections[i] = builtInCollections[i];
                     }
                     for (int i = 0; i < customSubEntityDescriptors.Length; i++)
                     {
-                        fdCollections[i + allEntities.Length] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
+                        fdCollections[i + builtInCollections.Length] = ActFwk.Fields.GetFields(customSubEntityDescriptors[i]);
                     }
                 }
 
